@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using MilaLia.Core;
 using MilaLia.Core.Extensions;
@@ -6,7 +7,6 @@ using MilaLia.Core.Extensions.Data;
 using MilaLia.Core.Shared;
 using MilaLia.Core.Shared.Enumerados;
 using SisoDb;
-using SisoDb.Resources;
 using SisoDb.Sql2005;
 using ServiceStack.Text;
 using System.Data.SqlClient;
@@ -30,6 +30,26 @@ namespace PAAServices
         {
             Init();
             return Connection;
+        }
+
+        internal static List<T> Query<T>() where T : class
+        {
+            using (var session = GetSession())
+                return session.Query<T>().ToList();
+        }
+
+        /// <summary>
+        /// Inserts a document that has no Id yet and rewrites a stored one.
+        /// </summary>
+        internal static void Save<T>(T document, int id) where T : class
+        {
+            using (var session = GetSession())
+            {
+                if (id == 0)
+                    session.Insert(document);
+                else
+                    session.Update(document);
+            }
         }
 
         internal static void ResetData()

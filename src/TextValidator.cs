@@ -14,9 +14,9 @@ namespace PAAServices
                 UnicodeCategory uc = CharUnicodeInfo.GetUnicodeCategory(c);
 
                 // IndexOf finds the first occurrence of the same char, so a repeated char is
-                // checked at its first position; a high surrogate there is read together with its
-                // pair.
-                if (char.ConvertToUtf32(input, input.IndexOf(c)) >= 126976 && char.ConvertToUtf32(input, input.IndexOf(c)) <= 129791)
+                // checked at its first position; only a whole pair is read there, so a lone half
+                // falls to the surrogate rule below.
+                if (char.IsSurrogatePair(input, input.IndexOf(c)) && char.ConvertToUtf32(input, input.IndexOf(c)) >= 126976 && char.ConvertToUtf32(input, input.IndexOf(c)) <= 129791)
                     return true;
 
                 if (uc == UnicodeCategory.Format)

@@ -5,19 +5,13 @@ using System.Web;
 using MilaLia.Core;
 using MilaLia.Core.Extensions;
 using MilaLia.Core.Shared;
-using PAAServices.Information;
-using PAAServices.Journal;
 using PAAServices.PlanosAnuais;
 using PAAServices.Questionarios;
 using SisoDb;
 using SisoDb.Sql2005;
-using SubSonic;
 using System.ComponentModel;
 using PAAServices.DadosEscola;
 using PAAServices.Atividades;
-using PAAServices.Publicacoes;
-using PAAServices.Relatorios;
-using PAAServices.RegistoAtividades;
 
 namespace PAAServices
 {

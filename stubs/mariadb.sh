@@ -8,7 +8,7 @@ if ! command -v mariadbd >/dev/null; then
 fi
 if ! mariadb-admin ping >/dev/null 2>&1; then
     mkdir -p /run/mysqld && chown mysql:mysql /run/mysqld
-    (mysqld_safe >/dev/null 2>&1 &)
+    (mariadbd --user=mysql >/dev/null 2>&1 &)
     for i in $(seq 60); do mariadb-admin ping >/dev/null 2>&1 && break; sleep 1; done
 fi
 mariadb <<'SQL'

@@ -184,9 +184,8 @@ namespace PAAServices
         static bool IsFresherThan(string key, DateTime validity)
         {
             var keyparam = new SqlParameter("@key", key);
-            // The date is sent as a zero-padded text string and left to SQL Server to convert for
-            // the comparison.
-            var dateparam = new SqlParameter("@data", validity.To_yyyymmdd_ZeroPadded());
+            // Sent as a date and time, so a moment later on the row's own day is not read as midnight.
+            var dateparam = new SqlParameter("@data", validity);
             return SQL.Q(BdItem.PAAsService, tooOldQuery.FormatWith(DataStoreName, PkField), keyparam, dateparam).FirstCell<int>(0) > 0;
         }
 

@@ -42,7 +42,7 @@ namespace PAAServices
                 // afterwards; the per-year copies are what get changed.
                 var defaultQuestionario = QuestionarioService.QuestionarioDefault()
                     .FirstOrDefault(x => x.ID == Proposta.ID);
-                var pergunta = defaultQuestionario.Perguntas.FirstOrDefault(x => x.ID == Proposta.Estrutura);
+                var pergunta = defaultQuestionario?.Perguntas.FirstOrDefault(x => x.ID == Proposta.Estrutura);
                 foreach (var plano in planos)
                 {
                     var questionarios = QuestionarioService.Get(plano.AnoLetivo);
@@ -64,7 +64,8 @@ namespace PAAServices
             }
             catch 
             {
-                
+                // Passed on so the runner does not record this version and runs the step again.
+                throw;
             }
 		}
 	}
@@ -110,7 +111,8 @@ namespace PAAServices
             }
             catch 
             {
-                
+                // Passed on so the runner does not record this version and runs the step again.
+                throw;
             }
 		}
 	}
@@ -152,7 +154,8 @@ namespace PAAServices
             }
             catch
             {
-
+                // Passed on so the runner does not record this version and runs the step again.
+                throw;
             }
 		}
 	}
@@ -186,7 +189,8 @@ namespace PAAServices
             }
             catch
             {
-
+                // Passed on so the runner does not record this version and runs the step again.
+                throw;
             }
 		}
 	}
@@ -217,7 +221,8 @@ namespace PAAServices
             }
             catch
             {
-
+                // Passed on so the runner does not record this version and runs the step again.
+                throw;
             }
 		}
 	}
@@ -265,7 +270,8 @@ namespace PAAServices
             }
             catch
             {
-
+                // Passed on so the runner does not record this version and runs the step again.
+                throw;
             }
         }
     }
@@ -309,7 +315,8 @@ namespace PAAServices
             }
             catch
             {
-
+                // Passed on so the runner does not record this version and runs the step again.
+                throw;
             }
         }
     }

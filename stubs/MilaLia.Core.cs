@@ -86,14 +86,3 @@ namespace MilaLia.Core.Extensions.Data
         }
     }
 }
-
-namespace MilaLia.Core.Shared
-{
-    public static class DateExtensions
-    {
-        public static string To_yyyymmdd_ZeroPadded(this DateTime date)
-        {
-            return date.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
-        }
-    }
-}

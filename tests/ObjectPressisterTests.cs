@@ -24,11 +24,12 @@ namespace PAAServices.Tests
         }
 
         [Fact]
-        public void FresherThanComparaComODiaDaLinha()
+        public void FresherThanComparaComOMomentoDaLinha()
         {
             ObjectPressister.SerializeModel(new PlanoAnual { AnoLetivo = 2030 }, "Teste_Recente");
-            Assert.NotNull(ObjectPressister.DeSerializeModel<PlanoAnual>("Teste_Recente", DateTime.Today.AddDays(-1)));
-            Assert.Null(ObjectPressister.DeSerializeModel<PlanoAnual>("Teste_Recente", DateTime.Today.AddDays(1)));
+            Assert.NotNull(ObjectPressister.DeSerializeModel<PlanoAnual>("Teste_Recente", DateTime.Now.AddMinutes(-1)));
+            // Later on the same day: the row is older than the moment asked for.
+            Assert.Null(ObjectPressister.DeSerializeModel<PlanoAnual>("Teste_Recente", DateTime.Now.AddMinutes(1)));
         }
     }
 }

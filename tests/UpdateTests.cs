@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using MilaLia.Core;
+using MilaLia.Core.Shared.Enumerados;
 using PAAServices.Atividades;
 using PAAServices.DadosEscola;
 using PAAServices.PlanosAnuais;
@@ -46,6 +49,24 @@ namespace PAAServices.Tests
             foreach (var ano in new[] { 2024, 2025 })
                 Assert.Equal(new[] { "A", "B" }, QuestionarioService.Get(ano).Single().Perguntas.Select(x => x.ID));
             Assert.Empty(UpdateBase.RunUpdates());
+        }
+
+        [Fact]
+        public void PassoQueFalhaNaoFicaGravado()
+        {
+            ObjectPressister.SerializeModel("16", UpdateBase.VersionKey);
+            // The document store goes missing while the steps run.
+            DB.GetConnection();
+            SQL.X(BdItem.PAAsService, "rename table SisoDocuments to SisoDocumentsFora", SQL.EmptyParam);
+            try
+            {
+                Assert.ThrowsAny<Exception>(() => UpdateBase.RunUpdates());
+            }
+            finally
+            {
+                SQL.X(BdItem.PAAsService, "rename table SisoDocumentsFora to SisoDocuments", SQL.EmptyParam);
+            }
+            Assert.Equal("16", ObjectPressister.DeSerializeModel<string>(UpdateBase.VersionKey));
         }
 
         [Fact]

@@ -96,7 +96,7 @@ namespace PAAServices
         const string updateQuery = "update {0} set Model = @value, ModifiedOn = getdate() where {1} = @key";
         const string insertQuery = "insert into {0} values(@key, @value, getdate(), getdate())";
         const string existsQuery = "select 1 from {0} where {1} = @key";
-        const string tooOldQuery = "select 1 from {0} where {1} = @key and ModifiedOn > @data";
+        const string fresherThanQuery = "select 1 from {0} where {1} = @key and ModifiedOn > @data";
         const string loadQuery = "select Model from {0} where {1} = @key";
 
         static void CreateDataStore()
@@ -186,7 +186,7 @@ namespace PAAServices
             var keyparam = new SqlParameter("@key", key);
             // Sent as a date and time, so a moment later on the row's own day is not read as midnight.
             var dateparam = new SqlParameter("@data", validity);
-            return SQL.Q(BdItem.PAAsService, tooOldQuery.FormatWith(DataStoreName, PkField), keyparam, dateparam).FirstCell<int>(0) > 0;
+            return SQL.Q(BdItem.PAAsService, fresherThanQuery.FormatWith(DataStoreName, PkField), keyparam, dateparam).FirstCell<int>(0) > 0;
         }
 
         static string Load(string key)
